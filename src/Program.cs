@@ -83,7 +83,7 @@ internal static class Program {
                 // Reports only every 64th entry and the last one, which keeps UI posts few. For
                 // example, 200 entries report at 64, 128, 192 and 200, giving 0.32, 0.64, 0.96 and
                 // 1.0. An empty archive reports nothing.
-                if ((done & 63) == 0 || done == total) progress((double)done / (double)total);
+                if ((done & 63) == 0 || done == total) progress((double)done / total);
             }
         }
     }
