@@ -44,7 +44,7 @@ internal static class Program {
                 Extract(root, delegate(double x) {
                     try {
                         // Scales 0..1 to the bar's 0..1000 range, so 0.5 becomes 500.
-                        form.BeginInvoke((Action)delegate() { bar.Value = (int)(x * 1000.0); });
+                        form.BeginInvoke((Action)delegate() { bar.Value = (int)(x * bar.Maximum); });
                     } catch {}
                 });
                 // The marker is written only after extraction completes, so a failed or
