@@ -41,10 +41,10 @@ internal static class Program {
         form.Controls.Add(bar);
         Thread worker = new Thread(delegate() {
             try {
-                Extract(root, delegate(double x) {
+                Extract(root, delegate(double fraction) {
                     try {
                         // Scales 0..1 to the bar's 0..1000 range, so 0.5 becomes 500.
-                        form.BeginInvoke((Action)delegate() { bar.Value = (int)(x * bar.Maximum); });
+                        form.BeginInvoke((Action)delegate() { bar.Value = (int)(fraction * bar.Maximum); });
                     } catch {}
                 });
                 // The marker is written only after extraction completes, so a failed or
